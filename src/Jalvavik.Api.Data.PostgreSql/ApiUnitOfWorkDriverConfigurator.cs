@@ -1,0 +1,15 @@
+using Npgsql;
+using Jalvavik.Api.Core.Exceptions;
+using Jalvavik.Api.Data;
+using System.Data;
+
+namespace Jalvavik.Api.Data.MySql.Dependency
+{
+    public static class ApiUnitOfWorkDriverConfigurator
+    {
+        public static void UseNpgsqlDriver(this ApiUnitOfWorkOptions<IDbTransaction> options, string connectionString)
+        {
+            options.UseDriver(new NpgsqlDapperDriver(connectionString));
+        }
+    }
+}
