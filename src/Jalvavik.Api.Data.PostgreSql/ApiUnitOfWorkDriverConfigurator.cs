@@ -2,6 +2,7 @@ using Npgsql;
 using Jalvavik.Api.Core.Exceptions;
 using Jalvavik.Api.Data;
 using System.Data;
+using Jalvavik.Api.Data.PostgreSql;
 
 namespace Jalvavik.Api.Data.MySql.Dependency
 {

@@ -1,0 +1,6 @@
+namespace Jalvavik.Api.Data.Provider;
+
+public enum UnitOfWorkDriverType
+{
+    Dapper
+}
