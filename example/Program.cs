@@ -1,0 +1,46 @@
+using System;
+using System.Data;
+using System.Linq;
+using Jalvavik.Api.Core.Exceptions;
+using Jalvavik.Api.Data;
+using Jalvavik.Api.Data.PostgreSql.Dependency;
+using Npgsql;
+
+var options = new ApiUnitOfWorkOptions<IDbTransaction>();
+options.UseNpgsqlDriver(Environment.GetEnvironmentVariable("POSTGRES_CONNECTION")!);
+var driver = options.Driver!;
+Console.WriteLine($"1. driver: {driver.DriverType}");
+
+var write = driver.BeginTransaction("store", false);
+Command(write, "CREATE TABLE IF NOT EXISTS example_items (name text)").ExecuteNonQuery();
+var stored = args.Sum(item => Command(write, "INSERT INTO example_items VALUES (@item)", item).ExecuteNonQuery());
+driver.CommitTransaction("store");
+Console.WriteLine($"2. inserted {stored} rows, committed");
+
+var discarded = Command(driver.BeginTransaction("discard", false), "INSERT INTO example_items VALUES (@item)", "discarded").ExecuteNonQuery();
+driver.RollbackTransaction("discard");
+Console.WriteLine($"3. inserted {discarded} row, rolled back");
+
+var read = driver.BeginTransaction("read", true);
+Console.WriteLine($"4. read back: {Command(read, "SELECT string_agg(name, ', ') FROM example_items").ExecuteScalar()}");
+try
+{
+    Command(read, "INSERT INTO example_items VALUES (@item)", "refused").ExecuteNonQuery();
+}
+catch (PostgresException e)
+{
+    Console.WriteLine($"4. write refused: {e.SqlState} {e.MessageText}");
+}
+driver.RollbackTransaction("read");
+
+try
+{
+    driver.CommitTransaction("read");
+}
+catch (ApiFatalException e)
+{
+    Console.WriteLine($"5. {nameof(ApiFatalException)}: {e.Message}");
+}
+
+NpgsqlCommand Command(IDbTransaction transaction, string sql, string item = "") =>
+    new(sql, (NpgsqlConnection)transaction.Connection!, (NpgsqlTransaction)transaction) { Parameters = { new("item", item) } };
