@@ -6,7 +6,7 @@ export PATH="$PATH:/usr/lib/postgresql/15/bin"
 as=()
 dir=$(mktemp -d)
 if [ "$(id -u)" = 0 ]; then
-    as=(runuser -u postgres --)
+    as=(runuser -u postgres -- env -C /)
     chown postgres "$dir"
 fi
 trap '"${as[@]}" pg_ctl -D "$dir/data" -m fast stop >/dev/null 2>&1 || true; rm -rf "$dir"' EXIT
