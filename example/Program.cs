@@ -11,13 +11,14 @@ options.UseNpgsqlDriver(Environment.GetEnvironmentVariable("POSTGRES_CONNECTION"
 var driver = options.Driver!;
 Console.WriteLine($"1. driver: {driver.DriverType}");
 
+const string insert = "INSERT INTO example_items VALUES (@item)";
 var write = driver.BeginTransaction("store", false);
 Command(write, "CREATE TABLE IF NOT EXISTS example_items (name text)").ExecuteNonQuery();
-var stored = args.Sum(item => Command(write, "INSERT INTO example_items VALUES (@item)", item).ExecuteNonQuery());
+var stored = args.Sum(item => Command(write, insert, item).ExecuteNonQuery());
 driver.CommitTransaction("store");
 Console.WriteLine($"2. inserted {stored} rows, committed");
 
-var discarded = Command(driver.BeginTransaction("discard", false), "INSERT INTO example_items VALUES (@item)", "discarded").ExecuteNonQuery();
+var discarded = Command(driver.BeginTransaction("discard", false), insert, "discarded").ExecuteNonQuery();
 driver.RollbackTransaction("discard");
 Console.WriteLine($"3. inserted {discarded} row, rolled back");
 
@@ -25,7 +26,7 @@ var read = driver.BeginTransaction("read", true);
 Console.WriteLine($"4. read back: {Command(read, "SELECT string_agg(name, ', ') FROM example_items").ExecuteScalar()}");
 try
 {
-    Command(read, "INSERT INTO example_items VALUES (@item)", "refused").ExecuteNonQuery();
+    Command(read, insert, "refused").ExecuteNonQuery();
 }
 catch (PostgresException e)
 {
