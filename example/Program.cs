@@ -9,28 +9,28 @@ using Npgsql;
 var options = new ApiUnitOfWorkOptions<IDbTransaction>();
 options.UseNpgsqlDriver(Environment.GetEnvironmentVariable("POSTGRES_CONNECTION")!);
 var driver = options.Driver!;
-Console.WriteLine($"1. driver: {driver.DriverType}");
+Console.WriteLine($"driver: {driver.DriverType}");
 
 const string insert = "INSERT INTO example_items VALUES (@item)";
 var write = driver.BeginTransaction("store", false);
 Command(write, "CREATE TABLE IF NOT EXISTS example_items (name text)").ExecuteNonQuery();
 var stored = args.Sum(item => Command(write, insert, item).ExecuteNonQuery());
 driver.CommitTransaction("store");
-Console.WriteLine($"2. inserted {stored} rows, committed");
+Console.WriteLine($"inserted {stored} rows, committed");
 
 var discarded = Command(driver.BeginTransaction("discard", false), insert, "discarded").ExecuteNonQuery();
 driver.RollbackTransaction("discard");
-Console.WriteLine($"3. inserted {discarded} row, rolled back");
+Console.WriteLine($"inserted {discarded} row, rolled back");
 
 var read = driver.BeginTransaction("read", true);
-Console.WriteLine($"4. read back: {Command(read, "SELECT string_agg(name, ', ') FROM example_items").ExecuteScalar()}");
+Console.WriteLine($"read back: {Command(read, "SELECT string_agg(name, ', ') FROM example_items").ExecuteScalar()}");
 try
 {
     Command(read, insert, "refused").ExecuteNonQuery();
 }
 catch (PostgresException e)
 {
-    Console.WriteLine($"4. write refused: {e.SqlState} {e.MessageText}");
+    Console.WriteLine($"write refused: {e.SqlState} {e.MessageText}");
 }
 driver.RollbackTransaction("read");
 
@@ -40,7 +40,7 @@ try
 }
 catch (ApiFatalException e)
 {
-    Console.WriteLine($"5. {nameof(ApiFatalException)}: {e.Message}");
+    Console.WriteLine($"{nameof(ApiFatalException)}: {e.Message}");
 }
 
 NpgsqlCommand Command(IDbTransaction transaction, string sql, string item = "") =>
